@@ -42,10 +42,7 @@ public class TranslateBehaviour : MonoBehaviour
         {
             current = Eng;
         }
-        else
-        {
-            current = current.Replace("|||","\n");
-        }
+        current = current.Replace("|||","\n");
 
         return current;
     }
