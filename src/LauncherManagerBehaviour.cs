@@ -83,7 +83,7 @@ public class LauncherManagerBehaviour : MonoBehaviour
 
     bool CheckExecutablePresence(string fullAddressAndName)
     {
-        if (Directory.Exists(fullAddressAndName))
+        if (File.Exists(fullAddressAndName) || Directory.Exists(fullAddressAndName))
         {
             return true;
         }
