@@ -14,7 +14,7 @@ public class LauncherManagerBehaviour : MonoBehaviour
     public PreloaderBehaviour Preloader;
     public VideoPlayer IntroVideo;
     public Canvas MainCanvas;
-    Coroutine MyCoroutine;
+    Coroutine UpdateCheckCoroutine;
     WWW www;
     public GameObject FullScreenLauncherBlocker;
 
@@ -49,7 +49,7 @@ public class LauncherManagerBehaviour : MonoBehaviour
 
         Screen.SetResolution(Screen.currentResolution.height * 674 / 900, Screen.currentResolution.height, false);
 
-        MyCoroutine = StartCoroutine(CheckForUpdatesCoroutine());
+        UpdateCheckCoroutine = StartCoroutine(CheckForUpdatesCoroutine());
 
         StartCoroutine(HideVideoCoroutine());
 
@@ -69,16 +69,16 @@ public class LauncherManagerBehaviour : MonoBehaviour
     }
     void CheckForUpdates()
     {
-        if(MyCoroutine != null)
+        if(UpdateCheckCoroutine != null)
         {
-            StopCoroutine(MyCoroutine);
+            StopCoroutine(UpdateCheckCoroutine);
         }
         if(www != null)
         {
             www.Dispose();
             www = null;
         }
-        MyCoroutine = StartCoroutine(CheckForUpdatesCoroutine());
+        UpdateCheckCoroutine = StartCoroutine(CheckForUpdatesCoroutine());
     }
 
     bool CheckExecutablePresence(string fullAddressAndName)
@@ -503,9 +503,9 @@ public class LauncherManagerBehaviour : MonoBehaviour
 
         ReadyToLaunch = true;
         yield return null;
-        var foo = new Process();
-        foo.StartInfo.FileName = address;
-        foo.StartInfo.UseShellExecute = true;
+        var melvotraProcess = new Process();
+        melvotraProcess.StartInfo.FileName = address;
+        melvotraProcess.StartInfo.UseShellExecute = true;
 
         bool showedWaitingForVideoLog = false;
         while (Time.time < 3 || IntroVideo.isPlaying)
@@ -525,7 +525,7 @@ public class LauncherManagerBehaviour : MonoBehaviour
             try
             {
                 successfulRun = true;
-                foo.Start();
+                melvotraProcess.Start();
             }
             catch (System.Exception ex)
             {
