@@ -190,7 +190,7 @@ public class LauncherManagerBehaviour : MonoBehaviour
         }
         else
         {
-            StartCoroutine(DownloadPCInstalerCoroutine(URL));
+            StartCoroutine(DownloadPCInstallerCoroutine(URL));
         }
     }
 
@@ -304,9 +304,9 @@ public class LauncherManagerBehaviour : MonoBehaviour
         StartCoroutine(StartMelvotra(PlayerPrefs.GetString(AppAddressPP), PlayerPrefs.GetString(AppNamePP)));
     }
 
-    IEnumerator DownloadPCInstalerCoroutine(string URL)
+    IEnumerator DownloadPCInstallerCoroutine(string URL)
     {
-        UnityEngine.Debug.Log("DownloadPCInstalerCoroutine: " + URL);
+        UnityEngine.Debug.Log("DownloadPCInstallerCoroutine: " + URL);
         yield return null;
         if (www != null)
         {
