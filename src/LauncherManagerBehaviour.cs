@@ -123,13 +123,13 @@ public class LauncherManagerBehaviour : MonoBehaviour
         {
             UnityEngine.Debug.Log("GetLatestDesktopVersion error: " + www.error);
 
-            if(www.error.ToString().Contains("SSL"))
+            if(www.error.Contains("SSL"))
             {
                 Preloader.SetExtraText(VOCABULARY.SSLError.Get());
             }
             else
             {
-                Preloader.SetExtraText(VOCABULARY.NoInternetTitle.Get() + ": " + www.error.ToString() + ". " + VOCABULARY.ContactMelvotra.Get());
+                Preloader.SetExtraText(VOCABULARY.NoInternetTitle.Get() + ": " + www.error + ". " + VOCABULARY.ContactMelvotra.Get());
             }
 
             if (existingDesktopAddressAndName == "" || existingDesktopName == "")
